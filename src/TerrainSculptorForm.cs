@@ -15,7 +15,8 @@ namespace TerrainSculptor
         private delegate void UpdateTerrainDisplayDeleg(int inX, int inY);
         
         #region Private constants
-        private const string MAP_IMG_URL = "http://map.secondlife.com.s3.amazonaws.com/";
+        private static readonly string MAP_IMG_URL = System.Configuration.ConfigurationManager.AppSettings["MapImageUrl"]
+            ?? "http://map.secondlife.com.s3.amazonaws.com/";
         private const float INIT_BOTTOM = 0.0f;
         private const float INIT_TOP = 25.0f;
         private const float TOP_INC = 25.0f;
@@ -565,6 +566,7 @@ namespace TerrainSculptor
             this.chkSaveSculptyDecal.TabIndex = 5;
             this.chkSaveSculptyDecal.Text = "Decal";
             this.chkSaveSculptyDecal.UseVisualStyleBackColor = true;
+            this.chkSaveSculptyDecal.CheckedChanged += new System.EventHandler(this.chkSaveSculptyDecal_CheckedChanged);
             // 
             // TerrainSculptorForm
             // 

@@ -288,9 +288,8 @@ namespace libsecondlife
 
         public void RequestImage(LLUUID imageID, ImageType type)
         {
-            ImageDownload download = new ImageDownload();
-            download.ID = imageID;
-            if (OnImageReceived != null) OnImageReceived(download, null);
+            // The stand-in grid serves no image assets
+            if (OnImageReceived != null) OnImageReceived(new ImageDownload(), null);
         }
     }
 

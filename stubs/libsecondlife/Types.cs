@@ -78,8 +78,6 @@ namespace libsecondlife
 
     public class ImageDownload
     {
-        public LLUUID ID;
-        public bool Success;
     }
 
     public class AssetTexture

@@ -847,26 +847,29 @@ namespace TerrainSculptor
 
         /// <summary>
         /// Runs on the network thread and does not marshal itself, so every shared write to mElev
-        /// is made under mTerrDataLock. Painting is posted to the UI thread with BeginInvoke. The
-        /// label writes here happen on the calling thread.
+        /// is made under mTerrDataLock. Painting and the status label are posted to the UI thread
+        /// with BeginInvoke.
         /// </summary>
         private void Terrain_OnLandPatch(Simulator inSim, int inX, int inY, int inW, float[] inData)
         {
             // If the patch is from a different sim than we expect, ignore it
             if (inSim != mLastSim)
             {
-                lblNetworkStatus.Text = "Received land patch data for wrong sim";
+                BeginInvoke(new MethodInvoker(delegate
+                    { lblNetworkStatus.Text = "Received land patch data for wrong sim"; }));
                 return;
             }
             // The region is a 16x16 grid of patches, each 16x16 samples, making up the 256x256
             // heightmap. Coordinates outside 0..15 would index past the array.
             if (inX >= 16 || inY >= 16 || inX < 0 || inY < 0)
             {
-                lblNetworkStatus.Text = "Received land patch data with bad coords";
+                BeginInvoke(new MethodInvoker(delegate
+                    { lblNetworkStatus.Text = "Received land patch data with bad coords"; }));
                 return;
             }
 
-            lblNetworkStatus.Text = "Received land patch data block " + inX + "," + inY;
+            BeginInvoke(new MethodInvoker(delegate
+                { lblNetworkStatus.Text = "Received land patch data block " + inX + "," + inY; }));
 
             bool patchAdded = false;
             lock (mTerrDataLock)
@@ -1351,7 +1354,7 @@ namespace TerrainSculptor
             }
             catch (Exception exc)
             {
-                Console.WriteLine(exc.ToString());
+                MessageBox.Show(exc.ToString(), "Error Saving Heightmap");
             }
         }
 
@@ -1423,6 +1426,13 @@ namespace TerrainSculptor
             {
                 MessageBox.Show(exc.ToString(), "Error Downloading Web Map Image");
                 return;
+            }
+            finally
+            {
+                if (webResp != null)
+                {
+                    webResp.Close();
+                }
             }
 
             try
@@ -1504,7 +1514,7 @@ namespace TerrainSculptor
             }
             catch (Exception exc)
             {
-                Console.WriteLine(exc.ToString());
+                MessageBox.Show(exc.ToString(), "Error Saving Grayscale");
             }
         }
 

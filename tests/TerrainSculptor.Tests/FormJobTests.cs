@@ -28,13 +28,15 @@ namespace TerrainSculptor.Tests
         public FormJobTests()
         {
             Directory.CreateDirectory(sSaveDir);
+            // As under .NET's debugger: a control touched off the UI thread throws
+            Control.CheckForIllegalCrossThreadCalls = true;
             mDialogTimer.Interval = 100;
             mDialogTimer.Tick += delegate
             {
                 foreach (Form dialog in Application.OpenForms.Cast<Form>().ToArray())
                 {
                     if (dialog == mForm || dialog == mAnswered || !dialog.Visible) continue;
-                    if (mAnswer != null && dialog.GetType().Assembly != typeof(Form).Assembly)
+                    if (mAnswer != null)
                     {
                         // Answered later, as a tick that is still running doesn't come again
                         mForm.BeginInvoke(mAnswer, dialog);
@@ -164,6 +166,22 @@ namespace TerrainSculptor.Tests
             // The sea in the west is shown in the water's blue
             Assert.Equal(255, Get<Bitmap>(mForm, "mTerrImage").GetPixel(2, 128).B);
             Assert.Equal("", mMessages.Replace("Error Logging In;", ""));
+        }
+
+        [Fact]
+        public void SaveMenusShowAFailedWrite()
+        {
+            foreach (string handler in new string[] { "mnuSaveHeightmapAs_Click", "mnuSaveGrayscale_Click" })
+            {
+                // The file dialog's name box has the focus; /proc takes no new file
+                mAnswer = delegate(Form dialog)
+                {
+                    dialog.ActiveControl.Text = "/proc/terrain";
+                    dialog.Controls.OfType<Button>().First(b => b.Text == "Save").PerformClick();
+                };
+                Click(handler);
+            }
+            Assert.Equal("Error Saving Heightmap;Error Saving Grayscale;", mMessages);
         }
 
         [Fact]

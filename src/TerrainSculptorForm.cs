@@ -1012,40 +1012,37 @@ namespace TerrainSculptor
         }
 
         /// <summary>
-        /// The hue local actually holds the water height, defaulting to 20 before any sim is known.
-        /// Below water, val runs from 1.0 at height 0 to 0.25 at the waterline. For example, water
-        /// at 20 and a height of 10 gives 0.625.
+        /// The water height defaults to 20 before any sim is known. Below water, the saturation
+        /// runs from 1.0 at height 0 to 0.25 at the waterline. For example, water at 20 and a
+        /// height of 10 gives 0.625.
         /// </summary>
         private Color HeightToColor(float inHeight, int inScheme)
         {
-            Color retColor = Color.BlueViolet;
-            float hue = 20.0f;
-            float sat = 180.0f;
-            float val = 1.0f;
+            float waterHeight = 20.0f;
+            float hue = 180.0f;
+            float sat = 1.0f;
 
             if (mLastSim != null)
             {
-                hue = mLastSim.WaterHeight;
+                waterHeight = mLastSim.WaterHeight;
             }
 
-            if (inHeight < hue)
+            if (inHeight < waterHeight)
             {
-                // Negative heights are clamped to 0 so val cannot exceed 1.0.
+                // Negative heights are clamped to 0 so the saturation cannot exceed 1.0.
                 if (inHeight < 0.0f) inHeight = 0.0f;
                 // Subsurface = blue
-                sat = 250.0f;
-                val = ((hue - inHeight) / hue) * 0.75f + 0.25f;
+                hue = 250.0f;
+                sat = ((waterHeight - inHeight) / waterHeight) * 0.75f + 0.25f;
             }
             else
             {
-                val = 1.0f;
-                // Above water, the first argument falls linearly from 145 at mBottom to 0 at mTop.
+                sat = 1.0f;
+                // Above water, the hue falls linearly from 145 at mBottom to 0 at mTop.
                 // With a bottom of 0 and a top of 50, a height of 25 gives 72.5.
-                sat = 145.0f - (inHeight - mBottom) / mRange * 145.0f;
+                hue = 145.0f - (inHeight - mBottom) / mRange * 145.0f;
             }
-            retColor = HeightmapUtil.RGBColorFromHSV(sat, val, 1.0d);
-
-            return retColor;
+            return HeightmapUtil.RGBColorFromHSV(hue, sat, 1.0d);
         }
 
         /// <summary>

@@ -709,8 +709,7 @@ namespace TerrainSculptor
 
             if (asset != null)
             {
-                AssetTexture texAsset = asset;
-                texAsset.Image.ExportTGA();
+                asset.Image.ExportTGA();
             }
         }
 
@@ -916,8 +915,7 @@ namespace TerrainSculptor
 
             if (patchAdded)
             {
-                UpdateTerrainDisplayDeleg tud = new UpdateTerrainDisplayDeleg(UpdateTerrainDisplay);
-                BeginInvoke(tud, new object[] {inX, inY});
+                BeginInvoke(new UpdateTerrainDisplayDeleg(UpdateTerrainDisplay), new object[] {inX, inY});
 
                 // When the last block is filled, saving happens on the network thread. It takes
                 // mTerrDataLock again inside SaveAllHeightFiles.
@@ -988,13 +986,11 @@ namespace TerrainSculptor
 
         private void PaintBlock(int inX, int inY)
         {
-            float[,] elements = null;
+            float[,] elements = mElev.Data;
             Color pixelColor;
 
             int sim_x = 0;
             int sim_y = 0;
-
-            elements = mElev.Data;
 
             // Update pixel colors based on mElev heights
             for (int x = 0; x < 16; x++)
@@ -1182,8 +1178,7 @@ namespace TerrainSculptor
         private void ClearTerrainImages()
         {
             Graphics gr = Graphics.FromImage(mTerrImage);
-            // The image is square, so Width is used for both dimensions.
-            gr.FillRectangle(Brushes.Black, 0, 0, mTerrImage.Width, mTerrImage.Width);
+            gr.FillRectangle(Brushes.Black, 0, 0, mTerrImage.Width, mTerrImage.Height);
             gr.Dispose();
             pbxTerrain.Image = mTerrImage;
 
@@ -1276,7 +1271,7 @@ namespace TerrainSculptor
                 return;
             }
 
-            mSLClient.Self.Teleport(tp.SimName, new LLVector3((float)tp.SimX, (float)tp.SimY, (float)tp.SimZ));
+            mSLClient.Self.Teleport(tp.SimName, new LLVector3(tp.SimX, tp.SimY, tp.SimZ));
         }
 
         private void Self_OnTeleport(string inMsg, AgentManager.TeleportStatus inStatus, AgentManager.TeleportFlags inFlags)
@@ -1302,11 +1297,10 @@ namespace TerrainSculptor
         private void mnuSaveSculptyAs_Click(object sender, System.EventArgs e)
         {
             Bitmap image = null;
-            SaveFileDialog saveFileDlg = null;
+            SaveFileDialog saveFileDlg = new SaveFileDialog();
             float scale = 1.0f;
             float bottom = 0.0f;
 
-            saveFileDlg = new SaveFileDialog();
             saveFileDlg.Filter = "PNG Files|*.png";
             saveFileDlg.Title = "Save sculpty file as...";
 
@@ -1488,10 +1482,8 @@ namespace TerrainSculptor
 
         private void mnuSaveGrayscale_Click(object sender, System.EventArgs e)
         {
-            SaveFileDialog saveFileDlg = null;
+            SaveFileDialog saveFileDlg = new SaveFileDialog();
             Bitmap image = null;
-
-            saveFileDlg = new SaveFileDialog();
 
             saveFileDlg.Filter = "Grayscale PNG .png|*.png";
             saveFileDlg.Title = "Save heightmap image as...";
@@ -1538,7 +1530,7 @@ namespace TerrainSculptor
                 return;
             }
 
-            mSLClient.Self.AutoPilotLocal(mt.TargetX, mt.TargetY, (float)mt.TargetZ);
+            mSLClient.Self.AutoPilotLocal(mt.TargetX, mt.TargetY, mt.TargetZ);
             btnMoveTo.Text = "Stop Moving";
         }
     }

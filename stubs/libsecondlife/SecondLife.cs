@@ -227,9 +227,9 @@ namespace libsecondlife
             Client.StartRegionThread();
         }
 
-        public void AutoPilotLocal(int globalX, int globalY, float z)
+        public void AutoPilotLocal(int localX, int localY, float z)
         {
-            mAutoPilotTarget = new LLVector3(globalX, globalY, z);
+            mAutoPilotTarget = new LLVector3(localX, localY, z);
             mAutoPilot = true;
         }
 

@@ -10,11 +10,11 @@ namespace TerrainSculptor.Tests
     using Xunit;
 
     /// <summary>
-    /// The jobs through the main form against the stand-in grid: each dialog the form opens is
+    /// The main form driven against the stand-in grid: each dialog the form opens is
     /// filled and confirmed by a timer, and any other window (a message box) is closed and its
     /// caption kept in mMessages, so nothing waits for a click.
     /// </summary>
-    public class FormJobTests : IDisposable
+    public class TerrainSculptorFormTests : IDisposable
     {
         private const BindingFlags PRIVATE = BindingFlags.NonPublic | BindingFlags.Instance;
         private static readonly string sSaveDir = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "save");
@@ -25,7 +25,7 @@ namespace TerrainSculptor.Tests
         private Form mAnswered;
         private string mMessages = "";
 
-        public FormJobTests()
+        public TerrainSculptorFormTests()
         {
             Directory.CreateDirectory(sSaveDir);
             // As under .NET's debugger: a control touched off the UI thread throws
